@@ -14,6 +14,8 @@ public partial class MainPage : ContentPage
 {
 
     private bool _stopRequested;
+    private int _runs;
+    private readonly SemaphoreSlim _blinking = new(1);
     public MainPage()
     {
         InitializeComponent();
@@ -57,59 +59,76 @@ public partial class MainPage : ContentPage
     /// </summary>
     private async Task BlinkMorseAsync(string text)
     {
-        // Cleared here, so a new run also clears any stop pressed earlier. A second run started
-        // while one is going is not halted by this and runs alongside it.
+        // Cleared here, so a new run also clears any stop pressed earlier. A run that is going sees
+        // that it is no longer the newest and ends after its lit symbol, before this one starts.
         _stopRequested = false;
-        string upper = text.ToUpper();
+        int run = ++_runs;
+        await _blinking.WaitAsync();
+        string upper = text.ToUpperInvariant();
 
-        for (int i = 0; i < upper.Length; i++)
+        try
         {
-            char c = upper[i];
-            // Stop is checked only between characters and symbols, so a symbol already lit still
-            // finishes its delay before the loop ends.
-            if (_stopRequested) break;
-
-            if (Constants.MorseCode.TryGetValue(c, out var code))
+            for (int i = 0; i < upper.Length; i++)
             {
-                 
-                if (c == ' ')
+                char c = upper[i];
+                // Stop is checked only between characters and symbols, so a symbol already lit still
+                // finishes its delay before the loop ends.
+                if (_stopRequested || run != _runs) break;
+
+                if (Constants.MorseCode.TryGetValue(c, out var code))
                 {
+                 
+                    if (c == ' ')
+                    {
                    
-                    // The space entry in the table only marks a word gap, and its code is never
-                    // flashed.
-                    await Task.Delay(1400);
-                    continue;
-                }
+                        // The space entry in the table only marks a word gap, and its code is never
+                        // flashed.
+                        await Task.Delay(1400);
+                        continue;
+                    }
 
                 
-                foreach (char symbol in code)
-                {
-                    if (_stopRequested) break;
-
-                    // turn on flashlight
-                    await Flashlight.TurnOnAsync();
-                    MainThread.BeginInvokeOnMainThread(() =>
+                    foreach (char symbol in code)
                     {
-                        bvMorseLight.BackgroundColor = Colors.White;
-                    });
-                    if (symbol == '.')
-                        await Task.Delay(200); // dot
-                    else
-                        await Task.Delay(600); // dash
+                        if (_stopRequested || run != _runs) break;
 
-                    await Flashlight.TurnOffAsync();
-                    MainThread.BeginInvokeOnMainThread(() =>
-                    {
-                        bvMorseLight.BackgroundColor = Colors.Transparent;
-                    });
-                    // After the last symbol of a letter this 200 ms adds to the 600 ms below,
-                    // making an 800 ms gap between letters.
-                    await Task.Delay(200); // gap between symbols
-                }
+                        // turn on flashlight
+                        await Flashlight.TurnOnAsync();
+                        MainThread.BeginInvokeOnMainThread(() =>
+                        {
+                            bvMorseLight.BackgroundColor = Colors.White;
+                        });
+                        if (symbol == '.')
+                            await Task.Delay(200); // dot
+                        else
+                            await Task.Delay(600); // dash
+
+                        await Flashlight.TurnOffAsync();
+                        MainThread.BeginInvokeOnMainThread(() =>
+                        {
+                            bvMorseLight.BackgroundColor = Colors.Transparent;
+                        });
+                        // After the last symbol of a letter this 200 ms adds to the 600 ms below,
+                        // making an 800 ms gap between letters.
+                        await Task.Delay(200); // gap between symbols
+                    }
 
              
-                await Task.Delay(600); 
+                    await Task.Delay(600); 
+                }
             }
+        }
+        catch (Exception ex) when (ex is FeatureNotSupportedException or PermissionException)
+        {
+            // No flashlight, or no permission to use it.
+            bvMorseLight.BackgroundColor = Colors.Transparent;
+            Toast.MakeText(Android.App.Application.Context,
+                "Flashlight is not available",
+                ToastLength.Short).Show();
+        }
+        finally
+        {
+            _blinking.Release();
         }
     }
 

@@ -1,4 +1,7 @@
+using System.Globalization;
+using System.Reflection;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
+using Microsoft.Maui.Devices;
 using Xunit;
 
 namespace MorseBlinker.Tests;
@@ -72,14 +75,35 @@ public class PhoneTests
     }
 
     [Theory]
-    [InlineData("e t?", "Output: . / -", ".-")]
+    [InlineData("i t?", "Output: .. / -", "..-")]
     [InlineData("", "Output: ", "")]
     public async Task Play_upper_cases_skips_unknown_characters_and_gaps_words(string text, string output, string flashes)
     {
+        // In Turkish, "i" upper-cases to a dotted capital I that has no code.
+        CultureInfo.CurrentCulture = new CultureInfo("tr-TR");
         Type("text " + text, "play");
 
         Assert.Contains(output, Lines());
         Assert.Equal(flashes, await FlashesAfterRun(flashes.Length));
+    }
+
+    [Fact]
+    public void Play_without_a_flashlight_shows_a_toast_and_leaves_the_light_off()
+    {
+        typeof(Flashlight).GetMethod("SetDefault", BindingFlags.NonPublic | BindingFlags.Static)!
+            .Invoke(null, [new NoFlashlight()]);
+
+        Type("text e", "play");
+
+        Assert.Contains("Toast: Flashlight is not available", Lines());
+        Assert.Equal(Colors.Transparent, Light);
+    }
+
+    private class NoFlashlight : IFlashlight
+    {
+        public Task<bool> IsSupportedAsync() => Task.FromResult(false);
+        public Task TurnOnAsync() => Task.FromException(new FeatureNotSupportedException());
+        public Task TurnOffAsync() => Task.FromException(new FeatureNotSupportedException());
     }
 
     [Fact]
