@@ -1,6 +1,3 @@
-using Android.App;
-using Android.Content;
-using Android.OS;
 using Android.Widget;
 using MorseBlinker.Clases;
 using Microsoft.Maui.ApplicationModel;

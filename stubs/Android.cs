@@ -13,8 +13,6 @@ namespace Android.Content
     public class Context { }
 }
 
-namespace Android.OS { }
-
 namespace Android.Widget
 {
     public enum ToastLength { Short }
