@@ -34,9 +34,7 @@ public partial class MainPage : ContentPage
     {
         var sb = new System.Text.StringBuilder();
 
-        string upper = input.ToUpperInvariant();
-
-        foreach (char c in upper)
+        foreach (char c in input.ToUpperInvariant())
         {
             if (Constants.MorseCode.TryGetValue(c, out var morse))
             {
@@ -74,17 +72,14 @@ public partial class MainPage : ContentPage
 
                 if (Constants.MorseCode.TryGetValue(c, out var code))
                 {
-                 
                     if (c == ' ')
                     {
-                   
                         // The space entry in the table only marks a word gap, and its code is never
                         // flashed.
                         await Task.Delay(1400);
                         continue;
                     }
 
-                
                     foreach (char symbol in code)
                     {
                         if (_stopRequested || run != _runs) break;
@@ -110,8 +105,7 @@ public partial class MainPage : ContentPage
                         await Task.Delay(200); // gap between symbols
                     }
 
-             
-                    await Task.Delay(600); 
+                    await Task.Delay(600);
                 }
             }
         }
@@ -163,9 +157,9 @@ public partial class MainPage : ContentPage
         await TextInput.HideSoftInputAsync(CancellationToken.None);
         string action = await DisplayActionSheet(
             "Select a common phrase",
-            "Cancel",  
-            null,       
-            Constants.TypicalWords    
+            "Cancel",
+            null,
+            Constants.TypicalWords
         );
         // Cancel, or dismissing the sheet, leaves the typed text as it was.
         if (action != null && action != "Cancel")
